@@ -1,0 +1,19 @@
+/*
+ * Registers the ImageCategory table for two-way sync, dropping and recreating any local copy when
+ * the client schema is built, in the caller's group.
+ */
+using Microsoft.Synchronization.Data;
+
+namespace Alralor.Synchronisation.Client.SyncTables
+{
+    public class ImageCategorySyncTable : SyncTable
+    {
+        public ImageCategorySyncTable(SyncGroup syncGroup)
+        {
+            this.TableName = "ImageCategory";
+            this.CreationOption = TableCreationOption.DropExistingOrCreateNewTable;
+            this.SyncDirection = SyncDirection.Bidirectional;
+            this.SyncGroup = syncGroup;             
+        }
+    }
+}

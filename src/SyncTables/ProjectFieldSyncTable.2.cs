@@ -1,0 +1,20 @@
+/*
+ * Declares the ProjectField table for two-way sync in the given group, reusing an existing client
+ * table or creating one.
+ */
+using Microsoft.Synchronization;
+using Microsoft.Synchronization.Data;
+
+namespace Alralor.Synchronisation.Client.SyncTables
+{
+    public class ProjectFieldSyncTable : SyncTable
+    {
+        public ProjectFieldSyncTable(SyncGroup syncGroup)
+        {
+            this.TableName = "ProjectField";
+            this.CreationOption = TableCreationOption.UploadExistingOrCreateNewTable;
+            this.SyncDirection = SyncDirection.Bidirectional;
+            this.SyncGroup = syncGroup;
+        }
+    }
+}

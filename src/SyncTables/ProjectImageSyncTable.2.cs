@@ -1,0 +1,21 @@
+/*
+ * Declares the ProjectImage table for two-way sync in the given group, reusing an existing client
+ * table or creating one.
+ */
+using Microsoft.Synchronization;
+using Microsoft.Synchronization.Data;
+
+namespace Alralor.Synchronisation.Client.SyncTables
+{
+    public class ProjectImageSyncTable : SyncTable
+    {
+
+        public ProjectImageSyncTable(SyncGroup syncGroup)
+        {
+            this.TableName = "ProjectImage";
+            this.CreationOption = TableCreationOption.UploadExistingOrCreateNewTable;
+            this.SyncDirection = SyncDirection.Bidirectional;
+            this.SyncGroup = syncGroup;
+        }
+    }
+}
