@@ -76,12 +76,17 @@ namespace Alralor.Synchronisation.Client.Tests
             return completed;
         }
 
+        /// <summary>
+        /// Also pauses after the run: Mono's net.tcp listener can leave a connection unanswered
+        /// when it arrives just as the previous session ends.
+        /// </summary>
         public static void WaitWhileSynchronizing(SyncManager manager)
         {
             for (int i = 0; i < 3000 && manager.IsSynchronizing; i++)
             {
                 Thread.Sleep(10);
             }
+            Thread.Sleep(200);
         }
 
         /// <summary>
