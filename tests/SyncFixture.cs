@@ -25,12 +25,21 @@ namespace Alralor.Synchronisation.Client.Tests
 
         static Sync()
         {
+            int port = FreePort();
+            Program.Start(port, DataFile);
+            BaseUrl = "net.tcp://127.0.0.1:" + port + "/";
+        }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Program.Start(port, DataFile);
-            BaseUrl = "net.tcp://127.0.0.1:" + port + "/";
+            return port;
         }
 
         static string DataFile

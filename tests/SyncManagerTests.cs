@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Microsoft.Synchronization.Data;
 using Xunit;
@@ -69,10 +67,7 @@ namespace Alralor.Synchronisation.Client.Tests
         [Fact]
         public void A_failed_run_raises_SyncException_and_clears_the_running_flag()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string closedUrl = "net.tcp://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-            listener.Stop();
+            string closedUrl = "net.tcp://127.0.0.1:" + Sync.FreePort() + "/";
 
             using (AlralorSyncManager manager = Sync.NewManager(Sync.NewDatabase(), closedUrl))
             {
