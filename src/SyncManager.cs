@@ -536,9 +536,8 @@ namespace Alralor.Synchronisation.Client
                 wasBackgroundSyncEnabled = _backgroundSyncEnabled;
                 if (wasBackgroundSyncEnabled)
                 {
-                    // Temporarily stop it...
+                    // Temporarily stop it; the flag stays on, so a caller can still turn it off...
                     UpdateTimer(-1);
-                    _backgroundSyncEnabled = false;
                 }
             }
             try
@@ -585,13 +584,12 @@ namespace Alralor.Synchronisation.Client
 
             lock (_backgroundSyncLock)
             {
-                // Only resumes if background sync was on when the run began, e.g. with the
-                // 300-second default the next tick comes 300 seconds after this run ended.
-                if (wasBackgroundSyncEnabled)
+                // Only resumes if background sync was on when the run began and is on still, e.g.
+                // with the 300-second default the next tick comes 300 seconds after this run ended.
+                if (wasBackgroundSyncEnabled && _backgroundSyncEnabled)
                 {
                     // Resume it with reset timeout...
                     UpdateTimer(_backgroundSyncInterval);
-                    _backgroundSyncEnabled = true;
                 }
             }
         }
@@ -672,7 +670,13 @@ namespace Alralor.Synchronisation.Client
                 }
 
                 _traceSource.Close();
-                _backgroundTimer.Dispose();
+                lock (_backgroundSyncLock)
+                {
+                    // Turned off under the lock, so a run still going does not resume the
+                    // disposed timer.
+                    _backgroundSyncEnabled = false;
+                    _backgroundTimer.Dispose();
+                }
             }
         }
     }

@@ -65,6 +65,27 @@ namespace Alralor.Synchronisation.Client.Tests
         }
 
         [Fact]
+        public void Background_sync_stays_off_when_turned_off_or_disposed_during_a_run()
+        {
+            Sync.ResetServer();
+            using (AlralorSyncManager manager = Sync.NewManager(Sync.NewDatabase()))
+            {
+                manager.BackgroundSyncEnabled = true;
+                manager.SyncCompleted += (s, e) => manager.BackgroundSyncEnabled = false;
+                Sync.Run(manager);
+
+                Assert.False(manager.BackgroundSyncEnabled);
+            }
+
+            AlralorSyncManager disposed = Sync.NewManager(Sync.NewDatabase());
+            disposed.BackgroundSyncEnabled = true;
+            disposed.SyncCompleted += (s, e) => disposed.Dispose();
+
+            Assert.NotNull(Sync.Run(disposed));
+            Assert.False(disposed.BackgroundSyncEnabled);
+        }
+
+        [Fact]
         public void A_failed_run_raises_SyncException_and_clears_the_running_flag()
         {
             string closedUrl = "net.tcp://127.0.0.1:" + Sync.FreePort() + "/";
