@@ -112,7 +112,7 @@ namespace Alralor.Synchronisation.Client
                         }
                         else
                         {
-                            UpdateTimer(-1);
+                            UpdateTimer(Timeout.Infinite);
                         }
                         _backgroundSyncEnabled = value;
                     }
@@ -128,7 +128,7 @@ namespace Alralor.Synchronisation.Client
         {
             if (_backgroundTimer != null)
             {
-                if (timeout == -1)
+                if (timeout == Timeout.Infinite)
                 {
                     _backgroundTimer.Change(Timeout.Infinite, Timeout.Infinite); // Stop
                 }
@@ -537,7 +537,7 @@ namespace Alralor.Synchronisation.Client
                 if (wasBackgroundSyncEnabled)
                 {
                     // Temporarily stop it; the flag stays on, so a caller can still turn it off...
-                    UpdateTimer(-1);
+                    UpdateTimer(Timeout.Infinite);
                 }
             }
             try
