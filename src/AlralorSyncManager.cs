@@ -174,8 +174,7 @@ namespace Alralor.Synchronisation.Client
 
             // Listeners receive the server changes merged during this sync and the final conflict
             // flag, alongside the original completion arguments.
-            AlralorSyncCompletedEventArgs pE = new AlralorSyncCompletedEventArgs(e, _changes.DeepClone(), _conflictsDetected);
-            base.OnSyncCompleted(pE);
+            base.OnSyncCompleted(new AlralorSyncCompletedEventArgs(e, _changes.DeepClone(), _conflictsDetected));
         }
     }
 }
